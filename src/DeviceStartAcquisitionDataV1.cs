@@ -6,26 +6,18 @@ using System.Runtime.Remoting;
 using System.Security.Cryptography;
 using System.Text;
 
-using ArchitectureLayer.Actions;
 using ArchitectureLayer.Services;
 
 using CommonServiceTools;
 
-using DD.DevMgr.Architecture;
-using DD.FctMgr.Architecture;
 using DD.ProtMgr.Architecture;
-using DD.PartMgr.Architecture;
 using DD.SysDev.Architecture;
-using DD.SysDev.Configuration;
-using DD.SysDev.DeviceServices.Standards;
-using DD.SysDev.DeviceServices.ModbusSerialLinkServices.DataManager;
 using DD.SysDev.Scope.ScopeInterface;
 using ParametersManager.Valorizations;
 using ParametersManager.Valorizations.Attributes;
 using ParametersManager.Valorizations.Groups;
 using ParametersManager.Valorizations.Model;
 using ParametersManager.Valorizations.Parameters;
-using ParametersManager.Valorizations.Ranges;
 
 using Ps2ParametersManager;
 

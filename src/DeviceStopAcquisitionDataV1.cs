@@ -1,17 +1,12 @@
-using ArchitectureLayer.Actions;
 using ArchitectureLayer.Services;
 
-using DD.DevMgr.Architecture;
-using DD.FctMgr.Architecture;
 using DD.ProtMgr.Architecture;
-using DD.PartMgr.Architecture;
 using DD.SysDev.Architecture;
 using ParametersManager.Valorizations;
 using ParametersManager.Valorizations.Groups;
 using ParametersManager.Valorizations.Model;
 using ParametersManager.Valorizations.Parameters;
 using Ps2ParametersManager;
-using DD.SysDev.Configuration;
 
 namespace ATV31Drivev1ModbusDeviceServices
 {

@@ -8,9 +8,6 @@ using ParametersManager.Valorizations.Parameters;
 using DD.ProtMgr.Architecture;
 using DD.SysDev.Architecture;
 using CommonServiceTools;
-using ArchitectureLayer.Actions;
-using DD.PartMgr.Architecture;
-using DD.SysDev.DeviceServices.Standards;
 
 using ATV31Drivev1ModbusDeviceServices.Common;
 
@@ -134,7 +131,7 @@ namespace ATV31Drivev1ModbusDeviceServices
                     {
                         Stopwatch chronoFunction = new Stopwatch();
                         chronoFunction.Start();
-                        readResult = serviceTools.ReadFunction(parameter, out value);
+                        readResult = serviceTools.ReadFunction(parameter, ref value);
                         chronoFunction.Stop();
                         chronoFunction.Reset();
 

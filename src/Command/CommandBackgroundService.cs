@@ -7,11 +7,8 @@ using ArchitectureLayer.Services;
 using ArchitectureLayer.Architecture.Attributes;
 using DD.SysDev.Architecture;
 using ATV31Drivev1ModbusDeviceServices.Common;
-using ArchitectureLayer.Util;
 using System.Windows.Forms;
 using CommonServiceTools;
-using ProtocolsManager.Drivers.Constants;
-using ArchitectureLayer.Model.Services;
 using Linker;
 using DeviceView.CommandPanel.Commands.Generic.Component;
 

@@ -2,14 +2,12 @@ using System;
 using System.IO;
 using System.Windows.Forms;
 using DD.SysDev.Architecture;
-using DD.SysDev.Device;
 using ArchitectureLayer.Architecture;
 using ParametersManager.Valorizations.Parameters;
 using ParametersManager.Valorizations.Groups;
 using CommonServiceTools;
 using ParametersManager.Analyzer.ParametersSetWriter;
 using ATV31Drivev1ModbusDeviceServices.Common;
-using GUILibraryInterfaces.MessageBox;
 
 namespace ATV31Drivev1ModbusDeviceServices.DataToPrint
 {

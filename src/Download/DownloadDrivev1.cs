@@ -1,7 +1,6 @@
 using System;
 using ArchitectureLayer.Services;
 using DD.SysDev.Architecture;
-using ArchitectureLayer.Services.Enums;
 using CommonServiceTools;
 using ParametersManager.Valorizations.Parameters;
 using ParametersManager.Valorizations.Groups;
@@ -55,7 +54,7 @@ namespace ATV31Drivev1ModbusDeviceServices.Download
         /// <summary>
         /// Classes of the progress bar services.
         /// </summary>
-        private const string PROGRESSBARVALUE_PATH = "MDL" + PathRoot.SEPARATOR + "Environment" + PathRoot.SEPARATOR + "CFG#DTMStatusBar" + PathRoot.SEPARATOR + "PRM#ProgressAction_Area" + PathRoot.SEPARATOR + "ATB#progressBar.Value";
+        private const string PROGRESSBARVALUE_PATH = "MDL#Environment|CFG#DTMStatusBar|PRM#ProgressAction_Area|ATB#progressBar.Value";
         /// <summary>
         /// These status bar attributes are looked up once in the constructor and reused for every
         /// transfer, then cleared in AfterTransfer.
@@ -63,11 +62,11 @@ namespace ATV31Drivev1ModbusDeviceServices.Download
         private Int16Attribute progressBarValueAttribute;
 
         // warningLabel
-        private const string WARNINGLABEL_PATH = "MDL" + PathRoot.SEPARATOR + "Environment" + PathRoot.SEPARATOR + "CFG#DTMStatusBar" + PathRoot.SEPARATOR + "PRM#WarningMessage_Area" + PathRoot.SEPARATOR + "ATB#label.Text";
+        private const string WARNINGLABEL_PATH = "MDL#Environment|CFG#DTMStatusBar|PRM#WarningMessage_Area|ATB#label.Text";
         private StringAttribute warningLabelAttribute;
 
         // currentOperationLabel
-        private const string CURRENTOPERATION_LABEL = "MDL" + PathRoot.SEPARATOR + "Environment" + PathRoot.SEPARATOR + "CFG#DTMStatusBar" + PathRoot.SEPARATOR + "PRM#CurrentOperation_Area" + PathRoot.SEPARATOR + "ATB#label.Text";
+        private const string CURRENTOPERATION_LABEL = "MDL#Environment|CFG#DTMStatusBar|PRM#CurrentOperation_Area|ATB#label.Text";
         private StringAttribute currentOperationLabelAttribute;
 
         #endregion

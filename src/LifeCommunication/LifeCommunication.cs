@@ -3,7 +3,6 @@ using ParametersManager.Valorizations.Parameters;
 using CommonServiceTools;
 using ParametersManager.Valorizations.Attributes;
 using DD.SysDev.Architecture;
-using GUIInterfaces;
 using ATV31Drivev1ModbusDeviceServices.Common;
 using ATV31Drivev1ModbusDeviceServices.Properties;
 

@@ -1,24 +1,16 @@
 using ArchitectureLayer;
 using ArchitectureLayer.Services;
-using CommonLibrary.Configuration;
 using ParametersManager.Architecture;
-using DD.SysDev.ServicesNames;
 using DD.SysDev.Architecture;
 using ParametersManager.Valorizations.Model;
 using System.Collections.Generic;
 using ParametersManager.Valorizations.Groups;
 using ParametersManager.Valorizations.Parameters;
 using CommonServiceTools;
-using DD.DDFunctions;
-using DDTools.Tools;
-using ParametersManager.Valorizations.Values;
-using ParametersManager.Valorizations.Dictionary;
-using DD.Architecture.BrickCreator;
 using DD.ProtMgr.Architecture;
 using ATV31Drivev1ModbusDeviceServices.Common;
 using ATV31Faults;
 using ParametersManager.Valorizations.Attributes;
-using DeviceView.CommandPanel.Tools;
 
 namespace ATV31Drivev1ModbusDeviceServices.Monitoring
 {

@@ -4,29 +4,17 @@ using System.Diagnostics;
 using ArchitectureLayer.Architecture.Attributes;
 using ArchitectureLayer.Kernel;
 using ATV31Drivev1ModbusDeviceServices.Common;
-using CommonLibrary.Services;
 using CommonServiceTools;
-using CommonTypes;
-using DD.DDFunctions;
 using DD.ProtMgr.Architecture;
-using DD.Progress;
 using DD.SysDev.Architecture;
 using DD.SysDev.Presentation;
-using DD.SysDev.ServicesNames;
 using ParametersManager.Architecture;
-using ParametersManager.Valorizations.Conversion;
-using ParametersManager.Valorizations.Data;
-using ParametersManager.Valorizations.DialogsAndMessages;
 using ParametersManager.Valorizations.Groups;
-using ParametersManager.Valorizations.Mapping;
 using ParametersManager.Valorizations.Model;
 using ParametersManager.Valorizations.Parameters;
 using Ps2ParametersManager;
 using ATV31Drivev1ModbusDeviceServices.Properties;
-using ParametersManager.Valorizations.Values;
 using ParametersManager.Valorizations.Attributes;
-using ParametersManager.Valorizations.IOs;
-using DD.CSFM.FunctionsCommonServices;
 
 namespace ATV31Drivev1ModbusDeviceServices.Upload
 {
