@@ -105,9 +105,8 @@ namespace ATV31Drivev1ModbusDeviceServices
         }
 
         /// <summary>
-        /// Returns TimeOut when the port is already in timeout, when the first parameter read
-        /// fails, and also after all reads succeed, because status is never set to anything else.
-        /// Values read before a failure stay stored.
+        /// Returns TimeOut when the port is already in timeout or when a parameter read fails,
+        /// and Success after all reads succeed. Values read before a failure stay stored.
         /// </summary>
         private RefreshResult ReadParameters()
         {
@@ -150,6 +149,7 @@ namespace ATV31Drivev1ModbusDeviceServices
                     }
                 }
 
+                status = RefreshResult.Success;
                 chrono.Stop();
                 chrono.Reset();
             }
