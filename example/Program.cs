@@ -44,8 +44,10 @@ namespace Example
 
             Cycle("LifeCommunication", 1);
             drive.Powered = false;
+            Print("drive", "switched off");
             Cycle("LifeCommunication", 1);
             drive.Powered = true;
+            Print("drive", "switched on");
 
             Cycle("StatesSynchro", 2);
             Print("FaultResetAllowed", Environment(STATES + "CFG#DeviceStates|PRM#FaultResetAllowed|ATB#value"));
@@ -111,10 +113,19 @@ namespace Example
                 Print(serviceId + " cycle " + (i + 1), "{" + string.Join(", ", host.ExecuteCycle(serviceId)) + "}");
         }
 
-        private static string Model(string path) => host.DriveDevice.ParametersManager.GetAttribute(path).AsString();
+        private static string Model(string path)
+        {
+            return host.DriveDevice.ParametersManager.GetAttribute(path).AsString();
+        }
 
-        private static string Environment(string path) => host.SystemDevice.ExtraDataParametersManager.GetAttribute(path).AsString();
+        private static string Environment(string path)
+        {
+            return host.SystemDevice.ExtraDataParametersManager.GetAttribute(path).AsString();
+        }
 
-        private static void Print(string what, object value) => Console.WriteLine("{0,-34} {1}", what, value);
+        private static void Print(string what, object value)
+        {
+            Console.WriteLine("{0,-34} {1}", what, value);
+        }
     }
 }

@@ -10,6 +10,9 @@ namespace DeviceView.CommandPanel.Commands.Generic.Component
             this.value = value;
         }
 
-        public ushort GetValue() => value;
+        public ushort GetValue()
+        {
+            return value;
+        }
     }
 }

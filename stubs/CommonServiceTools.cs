@@ -111,9 +111,15 @@ namespace CommonServiceTools
         /// Unlocks the device for the transfer at the given access level; false when the drive
         /// does not answer.
         /// </summary>
-        protected bool UnlockDevice(int accessLevel) => RequestHost("UNLOCK_DEVICE", accessLevel);
+        protected bool UnlockDevice(int accessLevel)
+        {
+            return RequestHost("UNLOCK_DEVICE", accessLevel);
+        }
 
-        protected bool RelockDevice() => RequestHost("RELOCK_DEVICE");
+        protected bool RelockDevice()
+        {
+            return RequestHost("RELOCK_DEVICE");
+        }
 
         private bool RequestHost(string serviceName, params object[] arguments)
         {

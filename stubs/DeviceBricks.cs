@@ -53,7 +53,10 @@ namespace DD.SysDev.Architecture
         {
         }
 
-        public IProtocolsManagerPort ProtocolManager => ProtocolsManager;
+        public IProtocolsManagerPort ProtocolManager
+        {
+            get { return ProtocolsManager; }
+        }
     }
 }
 

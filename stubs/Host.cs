@@ -83,11 +83,17 @@ namespace HostFrame
         /// <summary>
         /// Runs a one-shot service: BeforeExecute, DoExecute, EndExecute.
         /// </summary>
-        public object[] Execute(string serviceId, params object[] arguments) => services[serviceId].Execute(arguments);
+        public object[] Execute(string serviceId, params object[] arguments)
+        {
+            return services[serviceId].Execute(arguments);
+        }
 
         /// <summary>
         /// Runs one cycle of a periodic service: BeforeExecute on its first cycle, then DoExecute.
         /// </summary>
-        public object[] ExecuteCycle(string serviceId, params object[] arguments) => services[serviceId].ExecuteCycle(arguments);
+        public object[] ExecuteCycle(string serviceId, params object[] arguments)
+        {
+            return services[serviceId].ExecuteCycle(arguments);
+        }
     }
 }

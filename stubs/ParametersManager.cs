@@ -45,9 +45,15 @@ namespace ParametersManager.Valorizations
 
         public IElement Parent { get; private set; }
 
-        public string Key => kind + "#" + Id;
+        public string Key
+        {
+            get { return kind + "#" + Id; }
+        }
 
-        public string Path => Parent == null ? Key : Parent.Path + "|" + Key;
+        public string Path
+        {
+            get { return Parent == null ? Key : Parent.Path + "|" + Key; }
+        }
 
         public IElement GetChild(string key)
         {
@@ -55,9 +61,15 @@ namespace ParametersManager.Valorizations
             return children.TryGetValue(key, out child) ? child : null;
         }
 
-        public IAttribute AsIAttribute() => this as IAttribute;
+        public IAttribute AsIAttribute()
+        {
+            return this as IAttribute;
+        }
 
-        public IAttribute GetAttribute(string id) => GetChild("ATB#" + id) as IAttribute;
+        public IAttribute GetAttribute(string id)
+        {
+            return GetChild("ATB#" + id) as IAttribute;
+        }
 
         /// <summary>
         /// Resolves a path relative to this element; null when a key is missing.
@@ -76,7 +88,10 @@ namespace ParametersManager.Valorizations
             children[child.Key] = child;
         }
 
-        public IEnumerable<T> Children<T>() => children.Values.OfType<T>();
+        public IEnumerable<T> Children<T>()
+        {
+            return children.Values.OfType<T>();
+        }
     }
 }
 
@@ -115,13 +130,25 @@ namespace ParametersManager.Valorizations.Attributes
 
         public event EventHandler ValueChanged;
 
-        public object AsObject() => value;
+        public object AsObject()
+        {
+            return value;
+        }
 
-        public string AsString() => Convert.ToString(value, CultureInfo.InvariantCulture);
+        public string AsString()
+        {
+            return Convert.ToString(value, CultureInfo.InvariantCulture);
+        }
 
-        public bool AsBoolean() => Convert.ToBoolean(value, CultureInfo.InvariantCulture);
+        public bool AsBoolean()
+        {
+            return Convert.ToBoolean(value, CultureInfo.InvariantCulture);
+        }
 
-        public void ChangeFromString(object changeOwner, string newValue) => ChangeFrom(changeOwner, newValue);
+        public void ChangeFromString(object changeOwner, string newValue)
+        {
+            ChangeFrom(changeOwner, newValue);
+        }
 
         public void ChangeFrom(object changeOwner, object newValue)
         {
@@ -132,44 +159,65 @@ namespace ParametersManager.Valorizations.Attributes
             ValueChanged?.Invoke(changeOwner, EventArgs.Empty);
         }
 
-        internal void ResetToFactory() => ChangeFrom(this, factoryValue);
+        internal void ResetToFactory()
+        {
+            ChangeFrom(this, factoryValue);
+        }
 
-        private object ConvertValue(object newValue) => Convert.ChangeType(newValue, valueType, CultureInfo.InvariantCulture);
+        private object ConvertValue(object newValue)
+        {
+            return Convert.ChangeType(newValue, valueType, CultureInfo.InvariantCulture);
+        }
     }
 
     public class UInt16Attribute : Attribute
     {
         public UInt16Attribute(string id, object value) : base(id, typeof(ushort), value) { }
 
-        public ushort Value => (ushort)AsObject();
+        public ushort Value
+        {
+            get { return (ushort)AsObject(); }
+        }
     }
 
     public class Int16Attribute : Attribute
     {
         public Int16Attribute(string id, object value) : base(id, typeof(short), value) { }
 
-        public short Value => (short)AsObject();
+        public short Value
+        {
+            get { return (short)AsObject(); }
+        }
     }
 
     public class DoubleAttribute : Attribute
     {
         public DoubleAttribute(string id, object value) : base(id, typeof(double), value) { }
 
-        public double Value => (double)AsObject();
+        public double Value
+        {
+            get { return (double)AsObject(); }
+        }
     }
 
     public class BooleanAttribute : Attribute
     {
         public BooleanAttribute(string id, object value) : base(id, typeof(bool), value) { }
 
-        public bool Value => AsBoolean();
+        public bool Value
+        {
+            get { return AsBoolean(); }
+        }
     }
 
     public class StringAttribute : Attribute
     {
         public StringAttribute(string id, object value) : base(id, typeof(string), value) { }
 
-        public string Value => AsString();
+        public string Value
+        {
+            get { return AsString(); }
+        }
     }
 
     /// <summary>
@@ -221,11 +269,20 @@ namespace ParametersManager.Valorizations.Groups
 
         public Group(string id) : base("GRP", id) { }
 
-        public void AddParameter(IParameter parameter) => parameters.Add(parameter);
+        public void AddParameter(IParameter parameter)
+        {
+            parameters.Add(parameter);
+        }
 
-        public IList<IParameter> GetParameters() => parameters;
+        public IList<IParameter> GetParameters()
+        {
+            return parameters;
+        }
 
-        public IList<IGroup> GetSubgroups() => Children<IGroup>().ToList();
+        public IList<IGroup> GetSubgroups()
+        {
+            return Children<IGroup>().ToList();
+        }
     }
 }
 
@@ -241,16 +298,25 @@ namespace ParametersManager.Valorizations.Model
     {
         public Configuration(string id) : base("CFG", id) { }
 
-        public Configuration GetSubConfiguration(string id) => GetChild("CFG#" + id) as Configuration;
+        public Configuration GetSubConfiguration(string id)
+        {
+            return GetChild("CFG#" + id) as Configuration;
+        }
     }
 
     public class ParameterModel : Element, IModel
     {
         public ParameterModel(string id) : base("MDL", id) { }
 
-        public IGroup GetGroup(string id) => GetChild("GRP#" + id) as IGroup;
+        public IGroup GetGroup(string id)
+        {
+            return GetChild("GRP#" + id) as IGroup;
+        }
 
-        public Configuration GetConfiguration(string id) => GetChild("CFG#" + id) as Configuration;
+        public Configuration GetConfiguration(string id)
+        {
+            return GetChild("CFG#" + id) as Configuration;
+        }
     }
 }
 
@@ -286,9 +352,15 @@ namespace ParametersManager.Architecture
 
         public IParametersManagerPort parameterManagerPort { get; }
 
-        public IModel GetModel(string id) => parameterManagerPort.GetModel(id);
+        public IModel GetModel(string id)
+        {
+            return parameterManagerPort.GetModel(id);
+        }
 
-        public IElement GetElement(string path) => parameterManagerPort.GetElement(path);
+        public IElement GetElement(string path)
+        {
+            return parameterManagerPort.GetElement(path);
+        }
     }
 
     /// <summary>
@@ -350,19 +422,37 @@ namespace ParametersManager.Architecture
             return parts.Length == 1 ? model : model?.GetElement(parts[1]);
         }
 
-        public IAttribute GetAttribute(string path) => GetElement(path) as IAttribute;
+        public IAttribute GetAttribute(string path)
+        {
+            return GetElement(path) as IAttribute;
+        }
 
-        public IList<IModel> GetModels() => models.ToList<IModel>();
+        public IList<IModel> GetModels()
+        {
+            return models.ToList<IModel>();
+        }
 
-        public IModel GetModel(string id) => models.FirstOrDefault(m => m.Id == id);
+        public IModel GetModel(string id)
+        {
+            return models.FirstOrDefault(m => m.Id == id);
+        }
 
-        public void DisableConsistency() => IsConsistencyEnabled = false;
+        public void DisableConsistency()
+        {
+            IsConsistencyEnabled = false;
+        }
 
-        public void EnableConsistency() => IsConsistencyEnabled = true;
+        public void EnableConsistency()
+        {
+            IsConsistencyEnabled = true;
+        }
 
         /// <summary>
         /// Puts every attribute back to the value loaded from the model file.
         /// </summary>
-        public void ResetToFactorySettings() => attributes.ForEach(attribute => attribute.ResetToFactory());
+        public void ResetToFactorySettings()
+        {
+            attributes.ForEach(attribute => attribute.ResetToFactory());
+        }
     }
 }

@@ -53,7 +53,10 @@ namespace DD.ProtMgr.Architecture
             this.drive = drive;
         }
 
-        public bool LockProtocol() => Monitor.TryEnter(protocolLock, LOCK_TIME_OUT);
+        public bool LockProtocol()
+        {
+            return Monitor.TryEnter(protocolLock, LOCK_TIME_OUT);
+        }
 
         public void ReleaseProtocolLock()
         {
@@ -61,9 +64,15 @@ namespace DD.ProtMgr.Architecture
                 Monitor.Exit(protocolLock);
         }
 
-        public bool IsInTimeout() => drive == null || !drive.Powered;
+        public bool IsInTimeout()
+        {
+            return drive == null || !drive.Powered;
+        }
 
-        public string GetActiveProtocol() => ActiveProtocol;
+        public string GetActiveProtocol()
+        {
+            return ActiveProtocol;
+        }
 
         public object[] ExecuteCommunicationService(string serviceName, params object[] parameters)
         {

@@ -18,7 +18,10 @@ namespace ATV31Drivev1ModbusDeviceServices.Tests
         private const string RUN_COMMAND_ENABLED = "MDL#Environment|CFG#ATVCommandState|PRM#State_RunCommandEnabled|ATB#command.state";
         private const string TOPOLOGY_MODULE = "MDL#Topology|CFG#System_New|CFG#DriveAtv31_New|ATB#DeviceModuleToLoad";
 
-        private object[] Background() => host.ExecuteCycle("CommandBackgroundService");
+        private object[] Background()
+        {
+            return host.ExecuteCycle("CommandBackgroundService");
+        }
 
         [Fact]
         public void ConnectTakesTheCommandAndSpeedLockThenWritesCmdAndLfr()

@@ -25,11 +25,17 @@ namespace ATV31Drivev1ModbusDeviceServices.Tests
         /// <summary>
         /// Attribute of the drive's model.
         /// </summary>
-        protected IAttribute Model(string path) => host.DriveDevice.ParametersManager.GetAttribute(path);
+        protected IAttribute Model(string path)
+        {
+            return host.DriveDevice.ParametersManager.GetAttribute(path);
+        }
 
         /// <summary>
         /// Attribute of the system device's extra-data model.
         /// </summary>
-        protected IAttribute Environment(string path) => host.SystemDevice.ExtraDataParametersManager.GetAttribute(path);
+        protected IAttribute Environment(string path)
+        {
+            return host.SystemDevice.ExtraDataParametersManager.GetAttribute(path);
+        }
     }
 }

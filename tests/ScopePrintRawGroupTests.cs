@@ -63,9 +63,15 @@ namespace ATV31Drivev1ModbusDeviceServices.Tests
             Assert.Equal(firstRow, string.Join(", ", table.Rows[0].ItemArray));
         }
 
-        private UpdateReadRawGroup NewRawGroup() => new UpdateReadRawGroup(host.ProtocolsManager, host.DriveDevice, new ServiceTools(host.DriveDevice));
+        private UpdateReadRawGroup NewRawGroup()
+        {
+            return new UpdateReadRawGroup(host.ProtocolsManager, host.DriveDevice, new ServiceTools(host.DriveDevice));
+        }
 
-        private IParameter Parameter(string id) => (IParameter)host.DriveDevice.ParametersManager.GetElement(RAM + id);
+        private IParameter Parameter(string id)
+        {
+            return (IParameter)host.DriveDevice.ParametersManager.GetElement(RAM + id);
+        }
 
         [Fact]
         public void RawGroupReadsTheRawValuesOfItsParameters()

@@ -25,7 +25,10 @@ namespace ATV31Drivev1ModbusDeviceServices.Tests
             return values;
         }
 
-        private ushort[] Registers(params ushort[] addresses) => addresses.Select(address => drive[address]).ToArray();
+        private ushort[] Registers(params ushort[] addresses)
+        {
+            return addresses.Select(address => drive[address]).ToArray();
+        }
 
         [Fact]
         public void DownloadWritesTheDownloadGroupWithItsStatusBarThenRelocks()
