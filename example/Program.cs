@@ -4,7 +4,6 @@ using System.Linq;
 using ATV31Drivev1ModbusDeviceServices.Common;
 using DD.SysDev.Scope.ScopeInterface;
 using HostFrame;
-using ParametersManager.Architecture;
 
 namespace Example
 {

@@ -7,7 +7,6 @@ using ArchitectureLayer.Services;
 using DD.SysDev.Architecture;
 using HostFrame;
 using ParametersManager.Valorizations.Groups;
-using ParametersManager.Valorizations.Model;
 using ParametersManager.Valorizations.Parameters;
 
 namespace CommonServiceTools
@@ -97,10 +96,16 @@ namespace CommonServiceTools
                 Result result = Result.SUCCESS;
                 foreach (IGroup group in device.ParametersManager.GetModels().Select(model => model.GetGroup(groupId)).Where(group => group != null))
                 {
-                    foreach (IGroup subgroup in group.GetSubgroups().TakeWhile(g => result == Result.SUCCESS))
-                        result = ProcessTransferMBOneGroup(subgroup);
-                    foreach (IParameter parameter in group.GetParameters().TakeWhile(p => result == Result.SUCCESS))
-                        result = ProcessTransferMBOneParam(parameter, group);
+                    foreach (IGroup subgroup in group.GetSubgroups())
+                    {
+                        if (result == Result.SUCCESS)
+                            result = ProcessTransferMBOneGroup(subgroup);
+                    }
+                    foreach (IParameter parameter in group.GetParameters())
+                    {
+                        if (result == Result.SUCCESS)
+                            result = ProcessTransferMBOneParam(parameter, group);
+                    }
                 }
                 m_TransfertResult = AfterTransfer() && result == Result.SUCCESS;
             }

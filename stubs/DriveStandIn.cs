@@ -44,7 +44,7 @@ namespace HostFrame
         /// <summary>
         /// Write from the link; false when the register is read-only.
         /// </summary>
-        public bool Write(ushort address, ushort value)
+        internal bool Write(ushort address, ushort value)
         {
             if (ReadOnlyRegisters.Contains(address))
                 return false;

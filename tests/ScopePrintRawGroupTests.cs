@@ -5,7 +5,6 @@ using ATV31Drivev1ModbusDeviceServices.Common;
 using ATV31Drivev1ModbusDeviceServices.Properties;
 using DD.SysDev.Scope.ScopeInterface;
 using ParametersManager.Valorizations.Attributes;
-using ParametersManager.Valorizations.Groups;
 using ParametersManager.Valorizations.Parameters;
 using Xunit;
 
