@@ -45,6 +45,17 @@ namespace ATV31Drivev1ModbusDeviceServices.Tests
             Assert.Equal(0, host.ProtocolsManager.CommandLockId);
         }
 
+        [Theory]
+        [InlineData("ConnectCommandService")]
+        [InlineData("ResetCommandService")]
+        public void ConnectAndResetFailWhenNoToolMatchesTheActiveProtocol(string serviceId)
+        {
+            host.ProtocolsManager.ActiveProtocol = "another protocol";
+
+            Assert.Equal(new object[] { false }, host.Execute(serviceId));
+            Assert.Empty(drive.Writes);
+        }
+
         [Fact]
         public void DisconnectSetsCmdAndReleasesTheLockSoTheBackgroundWritesNoMoreLfr()
         {

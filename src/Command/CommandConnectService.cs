@@ -26,12 +26,13 @@ namespace ATV31Drivev1ModbusDeviceServices.Command
 
         /// <summary>
         /// Takes the command and speed lock first, then writes CMD, then LFR, then CMD again. Each
-        /// step runs only if the previous one succeeded.
+        /// step runs only if the previous one succeeded. Returns false when no tool matches the
+        /// active protocol.
         /// </summary>
         protected override object[] DoExecute(params object[] arguments)
         {
             CreateServiceTools();
-            bool result = (iCommonServiceTools.RegisterLock(new LockParameters((byte)(LockServiceType.COMMAND | LockServiceType.SPEED))) == Result.SUCCESS);
+            bool result = (iCommonServiceTools != null && iCommonServiceTools.RegisterLock(new LockParameters((byte)(LockServiceType.COMMAND | LockServiceType.SPEED))) == Result.SUCCESS);
             if (result)
             {
                 ushort cd_command = _CMD_DEFAULT;

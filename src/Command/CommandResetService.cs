@@ -26,13 +26,16 @@ namespace ATV31Drivev1ModbusDeviceServices.Command
         
         /// <summary>
         /// Sets the 0x0080 rearm bit and then clears it, so the bit does not stay set in CMD after
-        /// the call. Example: 0x0004 is written as 0x0084, then as 0x0004.
+        /// the call. Example: 0x0004 is written as 0x0084, then as 0x0004. Returns false when no tool
+        /// matches the active protocol.
         /// </summary>
         protected override object[] DoExecute(params object[] arguments)
         {
             bool result = false;
 
             CreateServiceTools();
+            if (iCommonServiceTools == null)
+                return new object[] { result };
             UInt16 cd_command = _CMD_DEFAULT;
             result = (iCommonServiceTools.ReadFunction(CMD_Parameter, ref cd_command) == Result.SUCCESS);
             if (result)
