@@ -52,6 +52,33 @@ namespace ATV31Drivev1ModbusDeviceServices.Tests
             Assert.Equal("231", Model(RAM + "ULN|ATB#Value").AsString());
         }
 
+        [Fact]
+        public void MonitoringStartedAgainReadsEachSlowParameterOnceBeforeTheFastGroup()
+        {
+            host.Execute("Monitoring");
+            drive[3202] = 500;  // RFR, fast
+
+            host.ExecuteCycle("Monitoring");
+            host.ExecuteCycle("Monitoring");
+            host.ExecuteCycle("Monitoring");
+            Assert.Equal("500", Model(RAM + "RFR|ATB#Value").AsString());
+        }
+
+        [Fact]
+        public void MonitoringOfTwoDevicesKeepsARoundRobinPositionForEach()
+        {
+            HostFrame.Host otherHost = new HostFrame.Host(typeof(ServiceTools).Assembly);
+            HostFrame.DriveStandIn otherDrive = new HostFrame.DriveStandIn("DriveAtv312");
+            otherHost.Connect("COM2", otherDrive);
+            otherDrive[3209] = 40;  // THD, the second slow parameter
+
+            host.ExecuteCycle("Monitoring");
+            otherHost.ExecuteCycle("Monitoring");
+            host.ExecuteCycle("Monitoring");
+            otherHost.ExecuteCycle("Monitoring");
+            Assert.Equal("40", otherHost.DriveDevice.ParametersManager.GetAttribute(RAM + "THD|ATB#Value").AsString());
+        }
+
         [Theory]
         [InlineData(5, "SPD1", 3218)]
         [InlineData(15, "SPD2", 3219)]

@@ -43,9 +43,9 @@ namespace ATV31Drivev1ModbusDeviceServices.Monitoring
         #region Variables
         private int totalMonitoredParameters;
         /// <summary>
-        /// Static, so every instance of this service shares the round-robin position.
+        /// Round-robin position of this instance, so each monitored device keeps its own.
         /// </summary>
-        private static int currentParam;
+        private int currentParam;
         private string connectionId;
         private IGroup monitoringGroup;
         private IGroup fastMonitoringGroup;
@@ -82,10 +82,10 @@ namespace ATV31Drivev1ModbusDeviceServices.Monitoring
 
             IList<IParameter> monitoredAndFastMonitoredParamList = new List<IParameter>();
 
+            // Cleared first, so a second call (BeforeExecute again) does not add them twice.
+            LstMonitoredParameters.Clear();
             foreach (IParameter elem in monitoringGroup.GetParameters())
             {
-                // The list is never cleared, so a second call adds the same parameters again while
-                // the total is counted again from the full list.
                 if (!LstFastMonitoredParameters.Contains(elem))
                     LstMonitoredParameters.Add(elem);
             }
@@ -217,11 +217,12 @@ namespace ATV31Drivev1ModbusDeviceServices.Monitoring
                if (sdsValue <= 10 && sdsValue > 0)
                {
                     IParameter paramSPD2 = (IParameter)devicePm.GetElement("MDL#DeviceParameters|CFG#RAM|PRM#SPD2");
-                    // Value is written even when the read fails, but the SPD configuration copy
-                    // only happens on success.
+                    // Value and the SPD configuration copy change only on a successful read, so a
+                    // failed read never leaves the raw SDS value in Value.
                     CommonServiceTools.Result res = communicationTools.ReadParameter(paramSPD2, ref paramValue);
                     // desired value for values table
-                    ((IAttribute)paramSPD2.GetAttribute("Value")).ChangeFrom(this, paramValue);
+                    if (res == CommonServiceTools.Result.CommunicationDone)
+                        ((IAttribute)paramSPD2.GetAttribute("Value")).ChangeFrom(this, paramValue);
                     // actual displayed value
                     string displayedVal = ((IAttribute)paramSPD2.GetAttribute("DisplayedValue")).AsString();
                     if (res == CommonServiceTools.Result.CommunicationDone)
@@ -234,7 +235,8 @@ namespace ATV31Drivev1ModbusDeviceServices.Monitoring
                {
                     IParameter paramSPD1 = (IParameter)devicePm.GetElement("MDL#DeviceParameters|CFG#RAM|PRM#SPD1");
                     CommonServiceTools.Result res = communicationTools.ReadParameter(paramSPD1, ref paramValue);
-                    ((IAttribute)paramSPD1.GetAttribute("Value")).ChangeFrom(this, paramValue);
+                    if (res == CommonServiceTools.Result.CommunicationDone)
+                        ((IAttribute)paramSPD1.GetAttribute("Value")).ChangeFrom(this, paramValue);
                     // actual displayed value
                     string displayedVal = ((IAttribute)paramSPD1.GetAttribute("DisplayedValue")).AsString();
                     if (res == CommonServiceTools.Result.CommunicationDone)
@@ -247,7 +249,8 @@ namespace ATV31Drivev1ModbusDeviceServices.Monitoring
                 {
                     IParameter paramSPD3 = (IParameter)devicePm.GetElement("MDL#DeviceParameters|CFG#RAM|PRM#SPD3");
                     CommonServiceTools.Result res = communicationTools.ReadParameter(paramSPD3, ref paramValue);
-                    ((IAttribute)paramSPD3.GetAttribute("Value")).ChangeFrom(this, paramValue);
+                    if (res == CommonServiceTools.Result.CommunicationDone)
+                        ((IAttribute)paramSPD3.GetAttribute("Value")).ChangeFrom(this, paramValue);
                     // actual displayed value
                     string displayedVal = ((IAttribute)paramSPD3.GetAttribute("DisplayedValue")).AsString();
                     // desired value for values table
