@@ -139,9 +139,10 @@ namespace ATV31Drivev1ModbusDeviceServices
 
         /// <summary>
         /// Expects an enumerator already positioned on an item (MoveNext called and returned true),
-        /// because Current is read before advancing. It takes at most maxSize items and leaves the
-        /// enumerator on the last one taken, so the next Fill must call MoveNext first. A parameter
-        /// already in the group makes Add throw.
+        /// because Current is read before advancing. It takes items until the group holds maxSize
+        /// parameters and leaves the enumerator on the last one taken, so the next Fill must call
+        /// MoveNext first; a group already full takes none. A parameter already in the group makes
+        /// Add throw.
         /// </summary>
         public int Fill(IEnumerator<IParameter> paramsToAdd)
         {
@@ -152,6 +153,8 @@ namespace ATV31Drivev1ModbusDeviceServices
             {
                 do
                 {
+                    if (dicoAddresses.Count == maxSize)
+                        break;
                     currentParam = paramsToAdd.Current;
                     // The cast requires every parameter to carry a UInt16Attribute named
                     // "mbAddress".
@@ -160,7 +163,7 @@ namespace ATV31Drivev1ModbusDeviceServices
                     dicoAddresses.Add(currentParam, address);
                     count++;
 
-                } while (count < maxSize && paramsToAdd.MoveNext());
+                } while (dicoAddresses.Count < maxSize && paramsToAdd.MoveNext());
 
                 RebuildArrays();
             }

@@ -116,6 +116,16 @@ namespace ATV31Drivev1ModbusDeviceServices.Tests
             Assert.Equal(24, group.Fill(toFill));
             Assert.Same(parameters[23], toFill.Current);
             Assert.Equal(parameters.Take(24), group.Parameters);
+
+            group.RemoveOneParam(parameters[0]);
+            group.RemoveOneParam(parameters[1]);
+            IEnumerator<IParameter> refill = parameters.Take(2).Concat(parameters.Skip(24)).Cast<IParameter>().GetEnumerator();
+            refill.MoveNext();
+            Assert.Equal(2, group.Fill(refill));
+            refill.MoveNext();
+            Assert.Equal(0, group.Fill(refill));
+            Assert.Equal(24, group.Count);
+            Assert.False(group.AddOneParam(parameters[24], 0));
         }
     }
 }
