@@ -82,7 +82,7 @@ namespace ATV31Drivev1ModbusDeviceServices.Tests
             Assert.Equal("OHF", Model(HISTORY + "DP2_W|ATB#ValueHistory").AsString());
             Assert.Equal("NOF", Model(HISTORY + "DP3_W|ATB#ValueHistory").AsString());
             Assert.Equal("99", Model(HISTORY + "DP4_W|ATB#Value").AsString());
-            Assert.Equal("OLF", Model(HISTORY + "DP4_W|ATB#ValueHistory").AsString());
+            Assert.Equal(string.Empty, Model(HISTORY + "DP4_W|ATB#ValueHistory").AsString());
             Assert.Equal("5", Model(HISTORY + "EP1_W|ATB#ValueHistory").AsString());
             Assert.Equal("3", Model(RAM + "ERCO|ATB#Value").AsString());
             Assert.Equal(0, host.ProtocolsManager.UnlockLevel);

@@ -217,9 +217,8 @@ namespace ATV31Drivev1Services
             // res[0] is true when the upload succeeds, and res[1] is true when the drive needs a
             // new connection. Both stay false for any other result.
             object[] res = { false, false };
-            // This guard only replaces an existing instance. When communicationTools is null it
-            // stays null and no upload happens.
-            if (communicationTools != null)
+            // The tools made by BeforeExecute are kept; they are made here only when missing.
+            if (communicationTools == null)
             {
                 communicationTools = new ATV31Drivev1ModbusDeviceServices.Common.ServiceTools(m_SystemDeviceBrick);
             }

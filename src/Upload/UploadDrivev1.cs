@@ -207,8 +207,8 @@ namespace ATV31Drivev1ModbusDeviceServices.Upload
         {            
             try
             {
-                // Shared by every read below; when a RAM parameter is missing from the model, its
-                // history entry receives the value left by the read before it.
+                // Shared by every read below and set back to 0 before each one, so a missing RAM
+                // parameter or a failed read gives its entry 0, never the entry before it.
                 ushort paramValue = 0;
 
                 IParameter paramDP1 = device.ParametersManager.GetElement("MDL#DeviceParameters|CFG#RAM|PRM#DP1") as IParameter;
@@ -234,8 +234,9 @@ namespace ATV31Drivev1ModbusDeviceServices.Upload
                     }
                     else
                     {
-                        // An unknown code keeps the raw value but leaves the previous ValueHistory
-                        // text in place.
+                        // An unknown code keeps the raw value and clears the fault name, so no
+                        // previous name stays beside it.
+                        paramDP1_w.GetAttribute(ATTRIBUTE_VALUE_FAULT_HIST).ChangeFrom(this, string.Empty);
                         Trace.WriteLine("GHD Issue : Key not found for ParamValue-->" + paramValue);
                     }
                 }
@@ -243,6 +244,7 @@ namespace ATV31Drivev1ModbusDeviceServices.Upload
                 IParameter paramDP2 = device.ParametersManager.GetElement("MDL#DeviceParameters|CFG#RAM|PRM#DP2") as IParameter;
                 IParameter paramDP2_w = device.ParametersManager.GetElement("MDL#DeviceParameters|CFG#HistoryFaults|PRM#DP2_W") as IParameter;
 
+                paramValue = 0;
                 if (paramDP2 != null)
                 {
                     communicationTools.ReadParameter(paramDP2, ref paramValue);
@@ -261,6 +263,7 @@ namespace ATV31Drivev1ModbusDeviceServices.Upload
                     }
                     else
                     {
+                        paramDP2_w.GetAttribute(ATTRIBUTE_VALUE_FAULT_HIST).ChangeFrom(this, string.Empty);
                         Trace.WriteLine("GHD Issue : Key not found for ParamValue-->" + paramValue);
                     }
                 }
@@ -268,6 +271,7 @@ namespace ATV31Drivev1ModbusDeviceServices.Upload
                 IParameter paramDP3 = device.ParametersManager.GetElement("MDL#DeviceParameters|CFG#RAM|PRM#DP3") as IParameter;
                 IParameter paramDP3_w = device.ParametersManager.GetElement("MDL#DeviceParameters|CFG#HistoryFaults|PRM#DP3_W") as IParameter;
 
+                paramValue = 0;
                 if (paramDP3 != null)
                 {
                     communicationTools.ReadParameter(paramDP3, ref paramValue);
@@ -286,6 +290,7 @@ namespace ATV31Drivev1ModbusDeviceServices.Upload
                     }
                     else
                     {
+                        paramDP3_w.GetAttribute(ATTRIBUTE_VALUE_FAULT_HIST).ChangeFrom(this, string.Empty);
                         Trace.WriteLine("GHD Issue : Key not found for ParamValue-->" + paramValue);
                     }
                 }
@@ -293,6 +298,7 @@ namespace ATV31Drivev1ModbusDeviceServices.Upload
                 IParameter paramDP4 = device.ParametersManager.GetElement("MDL#DeviceParameters|CFG#RAM|PRM#DP4") as IParameter;
                 IParameter paramDP4_w = device.ParametersManager.GetElement("MDL#DeviceParameters|CFG#HistoryFaults|PRM#DP4_W") as IParameter;
 
+                paramValue = 0;
                 if (paramDP4 != null)
                 {
                     communicationTools.ReadParameter(paramDP4, ref paramValue);
@@ -311,6 +317,7 @@ namespace ATV31Drivev1ModbusDeviceServices.Upload
                     }
                     else
                     {
+                        paramDP4_w.GetAttribute(ATTRIBUTE_VALUE_FAULT_HIST).ChangeFrom(this, string.Empty);
                         Trace.WriteLine("GHD Issue : Key not found for ParamValue-->" + paramValue);
                     }
                 }
@@ -320,6 +327,7 @@ namespace ATV31Drivev1ModbusDeviceServices.Upload
                 IParameter paramEP1 = device.ParametersManager.GetElement("MDL#DeviceParameters|CFG#RAM|PRM#EP1") as IParameter;
                 IParameter paramEP1_w = device.ParametersManager.GetElement("MDL#DeviceParameters|CFG#HistoryFaults|PRM#EP1_W") as IParameter;
 
+                paramValue = 0;
                 if (paramEP1 != null)
                 {
                     communicationTools.ReadParameter(paramEP1, ref paramValue);
@@ -333,6 +341,7 @@ namespace ATV31Drivev1ModbusDeviceServices.Upload
                 IParameter paramEP2 = device.ParametersManager.GetElement("MDL#DeviceParameters|CFG#RAM|PRM#EP2") as IParameter;
                 IParameter paramEP2_w = device.ParametersManager.GetElement("MDL#DeviceParameters|CFG#HistoryFaults|PRM#EP2_W") as IParameter;
 
+                paramValue = 0;
                 if (paramEP2 != null)
                 {
                     communicationTools.ReadParameter(paramEP2, ref paramValue);
@@ -346,6 +355,7 @@ namespace ATV31Drivev1ModbusDeviceServices.Upload
                 IParameter paramEP3 = device.ParametersManager.GetElement("MDL#DeviceParameters|CFG#RAM|PRM#EP3") as IParameter;
                 IParameter paramEP3_w = device.ParametersManager.GetElement("MDL#DeviceParameters|CFG#HistoryFaults|PRM#EP3_W") as IParameter;
 
+                paramValue = 0;
                 if (paramEP3 != null)
                 {
                     communicationTools.ReadParameter(paramEP3, ref paramValue);
@@ -359,6 +369,7 @@ namespace ATV31Drivev1ModbusDeviceServices.Upload
                 IParameter paramEP4 = device.ParametersManager.GetElement("MDL#DeviceParameters|CFG#RAM|PRM#EP4") as IParameter;
                 IParameter paramEP4_w = device.ParametersManager.GetElement("MDL#DeviceParameters|CFG#HistoryFaults|PRM#EP4_W") as IParameter;
 
+                paramValue = 0;
                 if (paramEP4 != null)
                 {
                     communicationTools.ReadParameter(paramEP4, ref paramValue);

@@ -50,15 +50,13 @@ namespace ATV31Drivev1ModbusDeviceServices.WriteParameters
                     try
                     {
                         // The protocol lock is taken before the connection is opened.
-                        // ReleaseProtocolLock runs in finally even when LockProtocol returned
-                        // false.
+                        // FinalizeConnection and ReleaseProtocolLock run in finally, even when
+                        // LockProtocol returned false or the download threw; an exception leaves
+                        // the result false.
                         if (m_DeviceBrick.ProtocolsManager.LockProtocol())
                         {
                             m_CommunicationTools.InitConnection();
                             writeResult = m_CommunicationTools.DownloadOneParameter(parameterToWrite) == Result.Success;
-                            // If the download throws, FinalizeConnection is skipped. The exception
-                            // is swallowed and the result stays false.
-                            m_CommunicationTools.FinalizeConnection();
                         }
                     }
                     catch (Exception)
@@ -66,6 +64,7 @@ namespace ATV31Drivev1ModbusDeviceServices.WriteParameters
                     }
                     finally
                     {
+                        m_CommunicationTools.FinalizeConnection();
                         m_DeviceBrick.ProtocolsManager.ReleaseProtocolLock();
                     }
                 }
