@@ -99,7 +99,7 @@ namespace ATV31Drivev1Services
 
             // The progress bar and status labels are looked up on the root device's extra-data
             // parameters manager, not on this device.
-            systemDevice = (DeviceBrick)GetRootDevice((DeviceBrick)currentDevice);
+            systemDevice = (DeviceBrick)GetRootDevice(currentDevice);
 
             //Recupération du pm via le ps2pm
             ps2PmPort = ((DeviceBrick)m_SystemDeviceBrick).ParametersManager as IPs2ParametersManagerPort;

@@ -3,7 +3,6 @@ using ParametersManager.Architecture;
 using ParametersManager.Valorizations;
 using ParametersManager.Valorizations.Attributes;
 using ParametersManager.Valorizations.Parameters;
-using ArchitectureLayer.Services;
 using ArchitectureLayer.Architecture.Attributes;
 using DD.SysDev.Architecture;
 using ATV31Drivev1ModbusDeviceServices.Common;
@@ -158,9 +157,9 @@ namespace ATV31Drivev1ModbusDeviceServices.Command
                 // link, only while a command lock id is positive. Only SECURE_WRITE_ERROR counts
                 // as failure, and any other write result leaves result true.
                 if (iCommonServiceTools.GetType().ToString() == "ATV31Drivev1ModbusDeviceServices.Common.CANOpenServiceTools")
-                    result = (iCommonServiceTools.WriteFunction(LFR_Parameter, target) != Result.SECURE_WRITE_ERROR ? true : false);
+                    result = (iCommonServiceTools.WriteFunction(LFR_Parameter, target) != Result.SECURE_WRITE_ERROR);
                 else if (iCommonServiceTools.GetCommadLockId() > 0)
-                    result = (iCommonServiceTools.WriteFunction(LFR_Parameter, target) != Result.SECURE_WRITE_ERROR ? true : false);
+                    result = (iCommonServiceTools.WriteFunction(LFR_Parameter, target) != Result.SECURE_WRITE_ERROR);
             }
 
 
@@ -198,7 +197,7 @@ namespace ATV31Drivev1ModbusDeviceServices.Command
 
                 string brickpath = "ATV31#DEV#" + driveModuleToLoad + "#DeviceModule.CD.ParameterModel";
 
-                BrickDrive = ((Service)this).kernel.ElementsProvider.GetElement<ParametersManagerBrick>(brickpath);
+                BrickDrive = this.kernel.ElementsProvider.GetElement<ParametersManagerBrick>(brickpath);
 
                 FRS_DISP_Min_Syst = (ParametersManager.Valorizations.Attributes.Attribute)pmBrick.parameterManagerPort.GetAttribute("MDL#LocalizableDatas|CFG#DeviceView_CommandPanel_Configuration_parameters|PRM#FRS_|ATB#DisplayedMinValue");
                 FRS_DISP_Min_Drive = (ParametersManager.Valorizations.Attributes.Attribute)BrickDrive.parameterManagerPort.GetAttribute("MDL#DeviceParameters|CFG#RAM|PRM#FRS|ATB#DisplayedMinValue");
@@ -236,7 +235,7 @@ namespace ATV31Drivev1ModbusDeviceServices.Command
 
                 // These link ids must match the constants compared in
                 // NotificationLinkedDataHasChanged, where changes to RRS, LSP and HSP arrive.
-                linker = (ILinker)new Linker.Linker((ILinkerOwner)this, this.kernel);
+                linker = (ILinker)new Linker.Linker(this, this.kernel);
                 linker.RegisterLink(RRS_VAL, brickpath + "|MDL#DeviceParameters|CFG#RAM|PRM#RRS|ATB#Value");
 
                 linker.RegisterLink(LSP_VAL, brickpath + "|MDL#DeviceParameters|CFG#RAM|PRM#LSP|ATB#Value");

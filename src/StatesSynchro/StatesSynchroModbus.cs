@@ -30,7 +30,7 @@ namespace ATV31Drivev1ModbusDeviceServices.StatesSynchro
         /// <summary>
         /// Communication timeout in milliseconds; 3000 is 3 seconds.
         /// </summary>
-        private const uint COMMUNICATION_TIME_OUT = (uint)3000; // corresponds to 3s
+        private const uint COMMUNICATION_TIME_OUT = 3000; // corresponds to 3s
 
         private const string BRICK_PATH = "ATV31#SystemDeviceModule#SystemDeviceModule.CD.ExtraData.ParameterModel";
         private const string CONNECTED_ATTRIBUTE_PATH = "MDL#Environment|CFG#States|CFG#AdditionnalStates|CFG#DeviceConnexionId|PRM#connexionId|ATB#value";

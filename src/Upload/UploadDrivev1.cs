@@ -224,9 +224,9 @@ namespace ATV31Drivev1ModbusDeviceServices.Upload
                     // dictionary knows the code, for example 9 gives OCF.
                     paramDP1_w.GetAttribute(ATTRIBUTE_VALUE).ChangeFrom(this, paramValue);
 
-                    if (faultDict.ContainsKey((int)paramValue))
+                    if (faultDict.ContainsKey(paramValue))
                     {
-                        string val = faultDict[(int)paramValue];
+                        string val = faultDict[paramValue];
                         if (!string.IsNullOrEmpty(val))
                         {
                             paramDP1_w.GetAttribute(ATTRIBUTE_VALUE_FAULT_HIST).ChangeFrom(this, val);
@@ -252,9 +252,9 @@ namespace ATV31Drivev1ModbusDeviceServices.Upload
                 if (paramDP2_w != null)
                 {
                     paramDP2_w.GetAttribute(ATTRIBUTE_VALUE).ChangeFrom(this, paramValue);
-                    if (faultDict.ContainsKey((int)paramValue))
+                    if (faultDict.ContainsKey(paramValue))
                     {
-                        string val = faultDict[(int)paramValue];
+                        string val = faultDict[paramValue];
                         if (!string.IsNullOrEmpty(val))
                         {
                             paramDP2_w.GetAttribute(ATTRIBUTE_VALUE_FAULT_HIST).ChangeFrom(this, val);
@@ -279,9 +279,9 @@ namespace ATV31Drivev1ModbusDeviceServices.Upload
                 if (paramDP3_w != null)
                 {
                     paramDP3_w.GetAttribute(ATTRIBUTE_VALUE).ChangeFrom(this, paramValue);
-                    if (faultDict.ContainsKey((int)paramValue))
+                    if (faultDict.ContainsKey(paramValue))
                     {
-                        string val = faultDict[(int)paramValue];
+                        string val = faultDict[paramValue];
                         if (!string.IsNullOrEmpty(val))
                         {
                             paramDP3_w.GetAttribute(ATTRIBUTE_VALUE_FAULT_HIST).ChangeFrom(this, val);
@@ -306,9 +306,9 @@ namespace ATV31Drivev1ModbusDeviceServices.Upload
                 if (paramDP4_w != null)
                 {
                     paramDP4_w.GetAttribute(ATTRIBUTE_VALUE).ChangeFrom(this, paramValue);
-                    if (faultDict.ContainsKey((int)paramValue))
+                    if (faultDict.ContainsKey(paramValue))
                     {
-                        string val = faultDict[(int)paramValue];
+                        string val = faultDict[paramValue];
                         if (!string.IsNullOrEmpty(val))
                         {
                             paramDP4_w.GetAttribute(ATTRIBUTE_VALUE_FAULT_HIST).ChangeFrom(this, val);
