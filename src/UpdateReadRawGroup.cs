@@ -39,7 +39,7 @@ namespace ATV31Drivev1ModbusDeviceServices
         /// The group holds at most 24 parameters, matching the write-multiple-registers length
         /// limit in the table above.
         /// </summary>
-        public UpdateReadRawGroup(IProtocolsManagerPort protocolsManager, IDeviceBrick changeOwner, ServiceTools serviceTools) : base(24, protocolsManager, changeOwner)
+        public UpdateReadRawGroup(IProtocolsManagerPort protocolsManager, IDeviceBrick changeOwner, ServiceTools serviceTools) : base(MAX_PARAM_IN_GROUP, protocolsManager, changeOwner)
         {
             this.serviceTools = serviceTools;
             brick = changeOwner;

@@ -80,8 +80,6 @@ namespace ATV31Drivev1ModbusDeviceServices.Monitoring
             // Fast parameters are left out of the slow list so each is read only with its group.
             LstFastMonitoredParameters = fastMonitoringGroup.GetParameters();
 
-            IList<IParameter> monitoredAndFastMonitoredParamList = new List<IParameter>();
-
             // Cleared first, so a second call (BeforeExecute again) does not add them twice.
             LstMonitoredParameters.Clear();
             foreach (IParameter elem in monitoringGroup.GetParameters())
