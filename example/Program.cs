@@ -9,7 +9,7 @@ namespace Example
 {
     /// <summary>
     /// The host's part: builds the host stand-in with the device services, connects the drive
-    /// stand-in, runs each job by its service id and prints what comes back.
+    /// stand-in, runs each service by its id and prints what comes back.
     /// </summary>
     internal static class Program
     {

@@ -7,8 +7,8 @@ using Xunit;
 namespace ATV31Drivev1ModbusDeviceServices.Tests
 {
     /// <summary>
-    /// Command panel jobs over the Modbus serial link and over CANopen, with CMD and LFR read back
-    /// from the drive stand-in.
+    /// Command panel services over the Modbus serial link and over CANopen, with CMD and LFR read
+    /// back from the drive stand-in.
     /// </summary>
     public class CommandPanelTests : DriveTestBase
     {

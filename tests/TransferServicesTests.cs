@@ -10,7 +10,7 @@ namespace ATV31Drivev1ModbusDeviceServices.Tests
     /// <summary>
     /// Writing one parameter, download, upload and refreshing the configuration.
     /// </summary>
-    public class TransferJobsTests : DriveTestBase
+    public class TransferServicesTests : DriveTestBase
     {
         private const string STATUS_BAR = "MDL#Environment|CFG#DTMStatusBar|PRM#";
         private const string HISTORY = "MDL#DeviceParameters|CFG#HistoryFaults|PRM#";

@@ -7,7 +7,7 @@ namespace ATV31Drivev1ModbusDeviceServices.Tests
     /// <summary>
     /// Life check, monitoring and state synchronisation, run cycle after cycle as the host runs them.
     /// </summary>
-    public class PeriodicJobsTests : DriveTestBase
+    public class PeriodicServicesTests : DriveTestBase
     {
         private const string CURRENT_FAULT = STATES + "CFG#AdditionnalStates|CFG#FaultDetection|PRM#CurrentFault|ATB#value";
         private const string STATE_DETECTION = STATES + "CFG#AdditionnalStates|CFG#StateDetection|PRM#";
